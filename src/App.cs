@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace CallAdmin
+{
+	public partial class App : Application
+	{
+	}
+}
