@@ -1,7 +1,6 @@
 using CallAdmin.Core.Current;
 using CallAdmin.MVVM.Model.Report;
 using CallAdmin.MVVM.ViewModel.Report;
-using CallAdmin.MVVM.ViewModel.Server.Screen;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

@@ -1,7 +1,4 @@
 using CallAdmin.Core;
-using CallAdmin.Core.Migration;
-using CallAdmin.Core.Manager;
-using CallAdmin.MVVM.Model.Manager;
 using System.Windows;
 using Microsoft.Toolkit.Uwp.Notifications;
 

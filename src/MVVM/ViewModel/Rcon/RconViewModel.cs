@@ -11,8 +11,6 @@ using Newtonsoft.Json.Linq;
 using CallAdmin.Core;
 using CallAdmin.MVVM.View.Rcon;
 using CallAdmin.MVVM.Model.Rcon;
-using CallAdmin.Core.Notify;
-using CallAdmin.Core.Language;
 using CallAdmin.Core.Current;
 using CallAdmin.Core.Color;
 

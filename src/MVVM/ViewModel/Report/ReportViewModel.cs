@@ -12,10 +12,7 @@ using Newtonsoft.Json.Linq;
 using CallAdmin.Core;
 using CallAdmin.MVVM.View.Report;
 using CallAdmin.MVVM.Model.Report;
-using CallAdmin.Core.Notify;
-using CallAdmin.MVVM.View.Main;
 using CallAdmin.Core.Current;
-using CallAdmin.Core.Language;
 using CallAdmin.Core.Color;
 using CallAdmin.Core.Socket;
 
