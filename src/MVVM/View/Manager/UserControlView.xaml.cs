@@ -208,40 +208,43 @@ namespace CallAdmin.MVVM.View.Manager
         /// </summary>
         public void RemoveUUID(string uuid)
         {
-            ServerClientModel target = null;
-            foreach (ServerClientModel client in Clients)
+            Application.Current.Dispatcher.Invoke(() =>
             {
-                if (client.UUID == uuid)
+                ServerClientModel target = null;
+                foreach (ServerClientModel client in Clients)
                 {
-                    target = client;
-                    break;
-                }
-            }
-
-            if (target != null)
-            {
-                ComboBoxItem toRemove = null;
-                ComboBoxItem toSelect = ServerClients.SelectedItem as ComboBoxItem;
-
-                foreach (ComboBoxItem item in ServerClients.Items)
-                {
-                    if (item.Content.Equals(target.Name + "@" + target.UUID))
+                    if (client.UUID == uuid)
                     {
-                        toRemove = item;
+                        target = client;
                         break;
                     }
                 }
 
-                if (toRemove == toSelect)
+                if (target != null)
                 {
-                    toSelect = ServerClients.Items.GetItemAt(ServerClients.SelectedIndex - 1) as ComboBoxItem;
-                }
+                    ComboBoxItem toRemove = null;
+                    ComboBoxItem toSelect = ServerClients.SelectedItem as ComboBoxItem;
 
-                if (toRemove != null)
-                {
-                    TriggerRemove(target, toRemove, toSelect);
+                    foreach (ComboBoxItem item in ServerClients.Items)
+                    {
+                        if (item.Content.Equals(target.Name + "@" + target.UUID))
+                        {
+                            toRemove = item;
+                            break;
+                        }
+                    }
+
+                    if (toRemove == toSelect)
+                    {
+                        toSelect = ServerClients.Items.GetItemAt(ServerClients.SelectedIndex - 1) as ComboBoxItem;
+                    }
+
+                    if (toRemove != null)
+                    {
+                        TriggerRemove(target, toRemove, toSelect);
+                    }
                 }
-            }
+            });
         }
 
         /// <summary>

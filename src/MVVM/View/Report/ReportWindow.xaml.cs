@@ -47,7 +47,7 @@ namespace CallAdmin.MVVM.View.Report {
             // older messages is not interrupted.
             if (scrollViewer != null && (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight || force)) {
                 scrollViewer.ScrollToVerticalOffset(scrollViewer.ScrollableHeight);
-                ChatMessages.SelectedIndex = ChatMessages.Items.Count;
+                ChatMessages.SelectedIndex = ChatMessages.Items.Count - 1;
                 ChatMessages.ScrollIntoView(ChatMessages.SelectedItem);
             }
         }
