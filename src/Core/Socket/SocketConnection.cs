@@ -40,15 +40,35 @@ internal class SocketConnection
 		if (CONNECTION == null)
 		{
 			tryingConnection = true;
-			socket = new SocketIO(url);
+			socket = new SocketIO(url, new SocketIOOptions { Reconnection = false });
 			CONNECTION = this;
 			return;
 		}
 		tryingConnection = true;
 		socket = CONNECTION.socket;
 		socket.DisconnectAsync();
-		socket = new SocketIO(url);
+		socket = new SocketIO(url, new SocketIOOptions { Reconnection = false });
 		CONNECTION.socket = socket;
+	}
+
+	/// <summary>
+	/// The sockets never reconnect by themselves: ConnectAsync would otherwise not return for an
+	/// unreachable server. ConnectAsync returns once the transport is open, before the server's
+	/// connect packet, so this completes when the connect event has come, the attempt has failed,
+	/// or the options' ConnectionTimeout has passed; then Connected holds the result.
+	/// </summary>
+	private static async Task Open(SocketIO io)
+	{
+		TaskCompletionSource<bool> opened = new TaskCompletionSource<bool>();
+		io.OnConnected += delegate
+		{
+			opened.TrySetResult(result: true);
+		};
+		_ = io.ConnectAsync().ContinueWith(delegate
+		{
+			opened.TrySetResult(result: false);
+		}, TaskContinuationOptions.OnlyOnFaulted);
+		await Task.WhenAny(opened.Task, Task.Delay(io.Options.ConnectionTimeout));
 	}
 
 	/// <summary>
@@ -57,7 +77,7 @@ internal class SocketConnection
 	/// </summary>
 	public void Connect(Action<SocketIO?>? onConnect = null)
 	{
-		socket.ConnectAsync().ContinueWith(delegate
+		Open(socket).ContinueWith(delegate
 		{
 			tryingConnection = false;
 			onConnect?.Invoke((!socket.Connected) ? ((SocketIO)null) : socket);
@@ -180,13 +200,13 @@ internal class SocketConnection
 	}
 
 	/// <summary>
-	/// Returns (true, 0) without probing whenever a connection exists. Otherwise it opens a
+	/// Returns (true, 0) without probing while the shared socket is connected. Otherwise it opens a
 	/// temporary client, and a one-shot 10-second timer disconnects it if it has not connected by
 	/// then.
 	/// </summary>
 	public static async Task<(bool _connected, int _latency)> PingServer(string address, int port, bool ssl = false)
 	{
-		if (CONNECTION != null)
+		if (CONNECTION?.socket != null && CONNECTION.socket.Connected)
 		{
 			return (_connected: true, _latency: 0);
 		}
@@ -195,7 +215,7 @@ internal class SocketConnection
 		{
 			url = "wss://" + address + ":" + port;
 		}
-		SocketIO io = new SocketIO(url);
+		SocketIO io = new SocketIO(url, new SocketIOOptions { Reconnection = false });
 		bool connected = false;
 		int latency = 0;
 		new TimerWrapper(10000.0).OnFinish(delegate
@@ -205,7 +225,7 @@ internal class SocketConnection
 				io.DisconnectAsync();
 			}
 		}).AutoReset(reset: false).Start();
-		await io.ConnectAsync();
+		await Open(io);
 		if (io.Connected)
 		{
 			connected = true;

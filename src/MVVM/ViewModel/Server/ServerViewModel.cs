@@ -135,6 +135,7 @@ namespace CallAdmin.MVVM.ViewModel.Server
 
             if (!TryingConnect.Contains(model))
             {
+                TryingConnect.Add(model);
                 SocketConnection.PingServer(address, port, model.Server.UseSSL).ContinueWith((tskResult) =>
                 {
                     try
