@@ -1,6 +1,5 @@
-// Stand-in for CSCore (not served by NuGet here). Sound output is a device, so this plays nothing:
-// it keeps the decoder's stream and the output's volume and state, with the members that
-// Core/Audio/AudioPlayer.cs calls.
+// Stand-in for CSCore (not served by NuGet here), with the members that Core/Audio/AudioPlayer.cs
+// calls. Sound output is a device, so the output plays nothing.
 using System.IO;
 
 namespace CSCore {
@@ -24,29 +23,19 @@ namespace CSCore.Codecs.MP3 {
 }
 
 namespace CSCore.SoundOut {
-    public enum PlaybackState { Stopped, Playing, Paused }
-
     public class WasapiOut {
-        private IWaveSource _source;
-
         public float Volume { get; set; } = 1.0f;
 
-        public PlaybackState PlaybackState { get; private set; } = PlaybackState.Stopped;
-
         public void Initialize(IWaveSource source) {
-            _source = source;
         }
 
         public void Play() {
-            if (_source != null) PlaybackState = PlaybackState.Playing;
         }
 
         public void Pause() {
-            if (PlaybackState == PlaybackState.Playing) PlaybackState = PlaybackState.Paused;
         }
 
         public void Resume() {
-            if (PlaybackState == PlaybackState.Paused) PlaybackState = PlaybackState.Playing;
         }
     }
 }

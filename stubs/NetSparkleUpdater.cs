@@ -31,10 +31,7 @@ namespace NetSparkleUpdater.SignatureVerifiers {
 
 namespace NetSparkleUpdater.UI.WPF {
     public class UIFactory {
-        public ImageSource ApplicationIcon { get; }
-
         public UIFactory(ImageSource applicationIcon) {
-            ApplicationIcon = applicationIcon;
         }
     }
 
