@@ -295,7 +295,8 @@ namespace CallAdmin.MVVM.View.Manager
 
         /// <summary>
         /// The checkbox's Name doubles as the permission id added to the selected user's own
-        /// permissions. The change stays in memory until Save sends it.
+        /// permissions, unless it is there already. The change stays in memory until Save sends
+        /// it.
         /// </summary>
         private void UserPermissions_OnCheck(object sender, RoutedEventArgs e)
         {
@@ -315,7 +316,9 @@ namespace CallAdmin.MVVM.View.Manager
 
                 CheckBox cb = sender as CheckBox;
 
-                if (selected1 != null)
+                // Ticking in code when a user is selected raises this too, so an id already
+                // present is not added again.
+                if (selected1 != null && Array.IndexOf(selected1.Permissions, cb.Name) < 0)
                 {
                     string[] permissions = selected1.Permissions;
                     // Arrays cannot grow, so a copy one slot longer is built and the new id goes

@@ -128,6 +128,7 @@ namespace CallAdmin.MVVM.View.Server {
 						socket.OnDisconnected += (disconnectSender, disconnectReason) => {
 							UserControlView.INSTANCE?.RemoveAll();
 							UserControlView.Clients.Clear();
+							UserControlView.Groups.Clear();
 
 							Console.WriteLine("Disconnected from websocket: " + disconnectReason);
 
@@ -168,6 +169,7 @@ namespace CallAdmin.MVVM.View.Server {
 							AdminViewModel.HandleDisconnection();
 							GameViewModel.HandleDisconnection(-1);
 							ReportViewModel.DestroyChats(-1);
+							RconViewModel.HandleDisconnection();
 							disconnecting = false;
 						};
 
@@ -321,7 +323,12 @@ namespace CallAdmin.MVVM.View.Server {
 
 						socket.On("user_remove", (userUpdateRequest) => {
 							string uuid = userUpdateRequest.GetValue<string>(0);
-							UserControlView.INSTANCE.RemoveUUID(uuid);
+							UserControlView.INSTANCE?.RemoveUUID(uuid);
+							// RemoveUUID drops the model only together with its list item, which a
+							// view from an earlier session no longer has; what is left goes here.
+							foreach (ServerClientModel client in UserControlView.Clients.Where(c => c.UUID == uuid).ToArray()) {
+								UserControlView.Clients.Remove(client);
+							}
 						});
 
 						socket.On("user_add", (userAddRequest) => {
@@ -371,7 +378,11 @@ namespace CallAdmin.MVVM.View.Server {
 								Group = groupModel
 							};
 
-							UserControlView.Clients.Add(clientModel);
+							if (UserControlView.INSTANCE != null) {
+								UserControlView.INSTANCE.AppendClient(clientModel);
+							} else {
+								UserControlView.Clients.Add(clientModel);
+							}
 						});
 
 						// The login is split at '@': "mod@eu" sends name "mod" and domain "eu".
