@@ -100,6 +100,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
 
         public ReportViewModel()
         {
+            bool first = INSTANCE == null;
             if(INSTANCE == null)
             {
                 TicketContacts = new ObservableCollection<ContactModel>();
@@ -134,9 +135,9 @@ namespace CallAdmin.MVVM.ViewModel.Report
             // Must be set before RestartView, which works only through INSTANCE.
             INSTANCE = this;
 
-            // Seeds the pseudo-contact when the list is empty, which includes after RestartView
-            // has moved reports into ActiveReports.
-            if (ReportContacts.Count <= 0)
+            // Only the first instance seeds the pseudo-contacts; a later one keeps the lists it
+            // took over as they are.
+            if (first)
             {
                 ContactModel callAdmin = new ContactModel
                 {
@@ -166,7 +167,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 });
             }
 
-            if (TicketContacts.Count <= 0)
+            if (first)
             {
                 ContactModel callAdmin = new ContactModel
                 {
@@ -239,7 +240,9 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 Message = "";
             }, null);
 
-            RestartView();
+            // The first instance loads the chosen view; there is nothing to park yet.
+            if (first)
+                RestartView(false);
         }
 
         public static void SetTicketView(bool view)
@@ -260,9 +263,10 @@ namespace CallAdmin.MVVM.ViewModel.Report
         /// <summary>
         /// Precondition: Messages and ActiveReports hold the view opposite to TicketView. That view
         /// is parked as copies, because the originals are cleared next. The chosen view is then
-        /// loaded into the bound lists, and its storage is emptied.
+        /// loaded into the bound lists, and its storage is emptied. Without park nothing is parked,
+        /// so the other view's storage stays as it is.
         /// </summary>
-        private static void RestartView()
+        private static void RestartView(bool park = true)
         {
             // Raising Filter with an empty value puts hidden contacts back first, so they are
             // parked with the rest. This is skipped if Ignore is set.
@@ -274,15 +278,21 @@ namespace CallAdmin.MVVM.ViewModel.Report
             {
                 messages = INSTANCE.TicketMessages;
                 contacts = INSTANCE.TicketContacts;
-                INSTANCE.ReportContacts = new ObservableCollection<ContactModel>(INSTANCE.ActiveReports);
-                INSTANCE.ReportMessages = new ObservableCollection<MessageModel>(INSTANCE.Messages);
+                if (park)
+                {
+                    INSTANCE.ReportContacts = new ObservableCollection<ContactModel>(INSTANCE.ActiveReports);
+                    INSTANCE.ReportMessages = new ObservableCollection<MessageModel>(INSTANCE.Messages);
+                }
             }
             else
             {
                 messages = INSTANCE.ReportMessages;
                 contacts = INSTANCE.ReportContacts;
-                INSTANCE.TicketContacts = new ObservableCollection<ContactModel>(INSTANCE.ActiveReports);
-                INSTANCE.TicketMessages = new ObservableCollection<MessageModel>(INSTANCE.Messages);
+                if (park)
+                {
+                    INSTANCE.TicketContacts = new ObservableCollection<ContactModel>(INSTANCE.ActiveReports);
+                    INSTANCE.TicketMessages = new ObservableCollection<MessageModel>(INSTANCE.Messages);
+                }
             }
 
             INSTANCE.Messages.Clear();
