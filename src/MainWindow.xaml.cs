@@ -51,6 +51,12 @@ namespace CallAdmin
         
         private AppLogger applicationLogger;
 
+        /// <summary>
+        /// Set once the updater's exit has backed up and filed the log, so the Closing handler that
+        /// its Shutdown raises does not do it again.
+        /// </summary>
+        private bool exitHandled = false;
+
         private static Button lastOverButton = null;
 
         public MainWindow()
@@ -112,7 +118,7 @@ namespace CallAdmin
                 
                 RelaunchAfterUpdate = true,
                 ShowsUIOnMainThread = true,
-                TmpDownloadFilePath = "./update"
+                TmpDownloadFilePath = AppDomain.CurrentDomain.BaseDirectory + "update"
             };
 
             // The update feed and downloads are fetched over TLS 1.2.
@@ -133,7 +139,7 @@ namespace CallAdmin
             updater.DownloadFinished += (x, cancellable) =>
             {
                 Console.WriteLine("Trying to update .exe file from " + updater.TmpDownloadFilePath);
-                // With TmpDownloadFilePath "./update", this gives "./update/CallAdmin.exe".
+                // This is CallAdmin.exe in the update folder beside the running executable.
                 string updatedExe = Path.Combine(updater.TmpDownloadFilePath, "CallAdmin.exe");
                 Console.WriteLine("Preparing to update from " + updatedExe);
 
@@ -141,14 +147,14 @@ namespace CallAdmin
                 // update folder first and the downloaded one takes its name. File.Move throws if
                 // the destination exists, so the moved-aside file from the previous run must
                 // already be gone.
-                File.Move("CallAdmin.exe", "./update/CallAdmin.update");
-                File.Move(updatedExe, "CallAdmin.exe");
+                File.Move(AppDomain.CurrentDomain.BaseDirectory + "CallAdmin.exe", updateFileDir);
+                File.Move(updatedExe, AppDomain.CurrentDomain.BaseDirectory + "CallAdmin.exe");
             };
 
             updater.PreparingToExit += (x, cancellable) =>
             {
-                // The updater exits the app here, so the backup and log filing from the normal
-                // close path are repeated.
+                // The updater exits the app here, so the backup and log filing of the normal close
+                // path are done here, and exitHandled keeps that path from doing them again.
                 BackupDatabase();
                 
                 Console.WriteLine("Boop");
@@ -156,6 +162,7 @@ namespace CallAdmin
                 // deletes or moves runtime.log, and the open StreamWriter still holds the file.
                 writer.Close();
                 CloseLogFile();
+                exitHandled = true;
                 
                 AudioPlayer player = new AudioPlayer("goodbye");
                 player.Play();
@@ -249,7 +256,7 @@ namespace CallAdmin
 
                 DateTime today = DateTime.Now;
                 string date = Path.Combine("database", today.ToString("yyyy"), today.ToString("MMMM"));
-                string saveCopy = Path.Combine(date, today.ToString("dd") + today.ToString("hh") + today.ToString("mm") + today.ToString("ss") + ".db");
+                string saveCopy = Path.Combine(date, today.ToString("dd") + today.ToString("HH") + today.ToString("mm") + today.ToString("ss") + ".db");
 
                 Directory.CreateDirectory(date);
                 File.Copy("database.db", saveCopy);
@@ -263,7 +270,7 @@ namespace CallAdmin
                 MonikaPlayer.Play();
                 
                 string resourceName = "CallAdmin.Images.monika.png";
-                System.IO.Stream imageStreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                using System.IO.Stream imageStreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
 
                 BitmapImage bi3 = new BitmapImage();
                 bi3.BeginInit();
@@ -497,7 +504,7 @@ namespace CallAdmin
                     closeArgs.Cancel = true;
                     MessageBox.Show("Trying hacky methods uh? Don't exit yet please :(", "Monika");
                 }
-                else
+                else if (!exitHandled)
                 {
                     BackupDatabase();
                     
@@ -637,6 +644,7 @@ namespace CallAdmin
             // changes Day, including month ends (31 to 1).
             if (now.Day != today.Day)
             {
+                DateTime ended = today;
                 today = now;
                 // This runs on the UI thread, so the swap of writers happens in one place and not
                 // on the timer's pool thread.
@@ -646,7 +654,7 @@ namespace CallAdmin
                     // Closing first releases runtime.log so it can be filed under the day that
                     // just ended. A fresh runtime.log is opened right after.
                     writer.Close();
-                    CloseLogFile();
+                    CloseLogFile(ended);
 
                     writer = new StreamWriter("runtime.log", true);
                     logWriter = TextWriter.Synchronized(writer);
@@ -654,7 +662,7 @@ namespace CallAdmin
 
                     // The logger still points at the closed writer until this line runs, and
                     // anything written in between would fail.
-                    applicationLogger.LogWriter = writer;
+                    applicationLogger.LogWriter = logWriter;
                 });
             }
         }
@@ -667,10 +675,10 @@ namespace CallAdmin
             DateTime today = DateTime.Now;
             
             string date = Path.Combine("database", today.ToString("yyyy"), today.ToString("MMMM"));
-            // The name is two-digit day, then the hour on a 12-hour clock, minute and second, e.g.
-            // "dd hh mm ss" gives eight digits plus ".db". File.Copy does not overwrite, so an
+            // The name is two-digit day, then the hour on a 24-hour clock, minute and second, e.g.
+            // "dd HH mm ss" gives eight digits plus ".db". File.Copy does not overwrite, so an
             // existing copy with the same name makes it throw.
-            string saveCopy = Path.Combine(date, today.ToString("dd") + today.ToString("hh") + today.ToString("mm") + today.ToString("ss") + ".db");
+            string saveCopy = Path.Combine(date, today.ToString("dd") + today.ToString("HH") + today.ToString("mm") + today.ToString("ss") + ".db");
 
             Directory.CreateDirectory(date);
             File.Copy("database.db", saveCopy);
@@ -678,11 +686,12 @@ namespace CallAdmin
         }
 
         /// <summary>
-        /// Closes the application logger and appends (if exists) or saves it to the current date log file
+        /// Closes the application logger and appends (if exists) or saves it to the log file of day,
+        /// by default the current date
         /// </summary>
-        private void CloseLogFile()
+        private void CloseLogFile(DateTime? day = null)
         {
-            DateTime today = DateTime.Now;
+            DateTime today = day ?? DateTime.Now;
             
             // The folder is logs\<year>\<full month name>\, and the month name follows the current
             // culture.

@@ -31,7 +31,7 @@ namespace CallAdmin.MVVM.View.Admin
         public void ScrollToBottom()
         {
             var scrollViewer = GetScrollViewer(ConsoleMessages);
-            if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
+            if (scrollViewer != null && scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
             {
                 ConsoleMessages.SelectedIndex = ConsoleMessages.Items.Count - 1;
                 ConsoleMessages.ScrollIntoView(ConsoleMessages.SelectedItem);

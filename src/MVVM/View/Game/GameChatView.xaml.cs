@@ -72,7 +72,7 @@ namespace CallAdmin.MVVM.View.Game
         public void ScrollToBottom()
         {
             ScrollViewer scrollViewer = GetScrollViewer(ChatMessages);
-            if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
+            if (scrollViewer != null && scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
             {
                 ChatMessages.SelectedIndex = ChatMessages.Items.Count - 1;
                 ChatMessages.ScrollIntoView(ChatMessages.SelectedItem);

@@ -64,7 +64,7 @@ namespace CallAdmin.MVVM.View.Rcon
         public void ScrollToBottom()
         {
             ScrollViewer scrollViewer = GetScrollViewer(ChatMessages);
-            if (scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
+            if (scrollViewer != null && scrollViewer.VerticalOffset == scrollViewer.ScrollableHeight)
             {
                 ChatMessages.SelectedIndex = ChatMessages.Items.Count - 1;
                 ChatMessages.ScrollIntoView(ChatMessages.SelectedItem);

@@ -111,9 +111,12 @@ namespace CallAdmin.MVVM.View.Server {
 
 				// The old server returns to ONLINE and CurrentServer is cleared before the new
 				// connection starts. The new server becomes current only after its login succeeds.
+				// The new SocketConnection disconnects the old socket, a disconnect the user asked
+				// for, so its handler skips the offline marking and the toast.
 				currentServer.OnlineColor = OnlineColours.ONLINE;
 				ServerViewModel.UpdateView(currentServer);
 				CurrentServer.GetInstance().Server = null;
+				disconnecting = true;
 				connecting = true;
 				connection = new SocketConnection(server.Server.Address, server.Server.Port, server.Server.UseSSL);
 			}

@@ -43,7 +43,7 @@ namespace CallAdmin.MVVM.View.Server.Screen {
             if (MainWindow.IsMonika) {
                 // Monika watching gif as background
                 string resourceName = "CallAdmin.Images.watching.gif";
-                Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
+                using Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
                 BitmapImage image = new BitmapImage();
                 image.BeginInit();
                 image.StreamSource = stream;
@@ -107,8 +107,13 @@ namespace CallAdmin.MVVM.View.Server.Screen {
             UserPasswordText.Password = model.Server.UserPassword;
             ServerSSLStatus.IsChecked = model.Server.UseSSL;
             // This parses the stored text, such as "#FF000000", which was saved from
-            // SelectedColorText. ConvertFromString throws on text it cannot parse.
-            ServerColor.SelectedColor = (Color)ColorConverter.ConvertFromString(model.Server.Color);
+            // SelectedColorText. Text that ConvertFromString cannot parse leaves black selected, as
+            // for a new server, so the window still opens and its Closing handler is attached.
+            try {
+                ServerColor.SelectedColor = (Color)ColorConverter.ConvertFromString(model.Server.Color);
+            } catch (FormatException) {
+                ServerColor.SelectedColor = Colors.Black;
+            }
 
             Closing += delegate (object sender, CancelEventArgs args) {
                 INSTANCE = null;
@@ -153,7 +158,7 @@ namespace CallAdmin.MVVM.View.Server.Screen {
             }
 
             // This parse cannot fail because InvalidNumber has already limited the text to digits
-            // in the range 0 to 65535.
+            // in the range 1 to 65535.
             int port = int.Parse(serverPort);
             bool ssl = ServerSSLStatus.IsChecked == true;
 
@@ -292,8 +297,8 @@ namespace CallAdmin.MVVM.View.Server.Screen {
                 return true;
             }
 
-            // Port 0 passes this check.
-            return number < 0 || number > 65535;
+            // Port 0 is refused too: nothing can be reached on it.
+            return number < 1 || number > 65535;
         }
 
         private void UserPasswordText_TextInput(object sender, TextCompositionEventArgs e) {
