@@ -28,7 +28,7 @@ namespace CallAdmin.Core.Audio {
 
             if(resource != null) {
                 IWaveSource waveSource = new DmoMp3Decoder(resource) {
-                    Position = 0
+                    Position = startFrom
                 };
 
                 this._output = new WasapiOut();

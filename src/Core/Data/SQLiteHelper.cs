@@ -32,15 +32,15 @@ namespace CallAdmin.Core.Data {
             // true stores DateTime values such as LastUsed as ticks.
             this._connection = new SQLiteAsyncConnection(databasePath, true);
             // OnAvailable fires only from the first instance, after the table exists, and handlers
-            // attached afterwards are not called.
+            // attached afterwards are not called. It does not fire when the table cannot be made.
             this._connection.CreateTableAsync<Server>().ContinueWith(_ => {
                 this._connection.CloseAsync().ContinueWith(__ => {
                     OnAvailable?.Invoke(this, this);
                 });
-            });
+            }, TaskContinuationOptions.OnlyOnRanToCompletion);
         }
 
-        internal async void AddServer(string address, string displayName, int port, string color, string userName, string password, Boolean ssl) {
+        internal async Task AddServer(string address, string displayName, int port, string color, string userName, string password, Boolean ssl) {
             Server server = new Server {
                 Address = address,
                 DisplayName = displayName,
@@ -58,7 +58,7 @@ namespace CallAdmin.Core.Data {
             OnServerAdd?.Invoke(this, server);
         }
 
-        internal async void RemoveServer(Server server) {
+        internal async Task RemoveServer(Server server) {
             await this._connection.DeleteAsync<Server>(server.Id);
         }
 

@@ -502,7 +502,7 @@ namespace CallAdmin.MVVM.View.Server {
 											}
 										}
 
-										GameViewModel.HandleChat(0, 0, 0, "Server", "CallAdmin", "&aWaiting for a server to send chat message", true);
+										GameViewModel.HandleChat(0, DateTimeOffset.Now.ToUnixTimeMilliseconds(), 0, "Server", "CallAdmin", "&aWaiting for a server to send chat message", true);
 									});
 
 									socket.EmitAsync("fetch_groups", (groupsResponse) => {

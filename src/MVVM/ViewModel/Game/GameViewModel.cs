@@ -127,13 +127,13 @@ internal class GameViewModel : ObservableObject
 				}
 				DateTimeOffset dateTimeOffset = DateTimeOffset.FromUnixTimeMilliseconds(when);
 				TimeSpan timeOffset = TimeSpan.FromMinutes(offset);
-				dateTimeOffset.ToOffset(timeOffset).ToLocalTime();
+				DateTimeOffset localTime = dateTimeOffset.ToOffset(timeOffset).ToLocalTime();
 				GameServerModel gameServerModel = null;
 				GameMessageModel item = new GameMessageModel
 				{
 					UserName = sender,
-					Message = output,
-					Time = DateTime.Now
+					Message = stringBuilder.ToString(),
+					Time = localTime.DateTime
 				};
 				// There is no break, so if several entries match, the last one wins.
 				foreach (GameServerModel gameServer in INSTANCE.GameServers)

@@ -333,7 +333,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // Removing the item can change the bound selection. Ignore keeps that change from
-                // marking the contact read.
+                // marking the contact read, and is cleared at the end in case no change came.
                 Ignore = true;
 
                 bool wasSelected = SelectedContact != null && SelectedContact.UniqueId == model.UniqueId;
@@ -348,6 +348,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
 
                 if (wasSelected)
                     SelectedContact = model;
+                Ignore = false;
             });
         }
 
@@ -374,7 +375,9 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 break;
             }
 
-            // An empty server leaves the name as is; otherwise "Name" becomes "Name@server".
+            // The staff user is recognised by the name as sent, before any server suffix. An
+            // empty server leaves the name as is; otherwise "Name" becomes "Name@server".
+            bool fromStaff = name.Equals(CurrentServer.GetInstance().Server.Server.UserName);
             if (server.Length > 0)
                 name = name + "@" + server;
 
@@ -405,7 +408,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 };
 
                 // A chat opened by the logged-in staff user keeps an empty contact name.
-                if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                if (!fromStaff)
                     activeModel.UserName = name;
 
                 INSTANCE.ReportContacts.Add(activeModel);
@@ -417,7 +420,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 {
                     activeModel.ServerId = serverId;
 
-                    if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                    if (!fromStaff)
                         activeModel.UserName = name;
 
                     activeModel.MessageStatus = ChatColours.PENDING_MESSAGE;
@@ -477,6 +480,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 break;
             }
 
+            bool fromStaff = name.Equals(CurrentServer.GetInstance().Server.Server.UserName);
             if (server.Length > 0)
                 name = name + "@" + server;
 
@@ -506,7 +510,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                     MessageStatus = ChatColours.PENDING_MESSAGE
                 };
 
-                if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                if (!fromStaff)
                     activeModel.UserName = name;
 
                 INSTANCE.TicketContacts.Add(activeModel);
@@ -518,7 +522,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 {
                     activeModel.ServerId = serverId;
 
-                    if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                    if (!fromStaff)
                         activeModel.UserName = name;
 
                     activeModel.MessageStatus = ChatColours.PENDING_MESSAGE;
@@ -596,6 +600,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                     break;
                 }
 
+                bool fromStaff = name.Equals(CurrentServer.GetInstance().Server.Server.UserName);
                 if (server.Length > 0)
                     name = name + "@" + server;
 
@@ -625,7 +630,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                         MessageStatus = ChatColours.PENDING_MESSAGE
                     };
                     
-                    if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                    if (!fromStaff)
                         activeModel.UserName = name;
 
                     INSTANCE.ActiveReports.Add(activeModel);
@@ -637,7 +642,7 @@ namespace CallAdmin.MVVM.ViewModel.Report
                     {
                         activeModel.ServerId = serverId;
 
-                        if (!name.Equals(CurrentServer.GetInstance().Server.Server.UserName))
+                        if (!fromStaff)
                             activeModel.UserName = name;
 
                         activeModel.MessageStatus = ChatColours.PENDING_MESSAGE;
@@ -700,9 +705,9 @@ namespace CallAdmin.MVVM.ViewModel.Report
             {
                 ContactModel activeModel = null;
 
-                // Searches only the shown list. A chat hidden by the filter, or parked in the
-                // other view, is not found and stays.
-                foreach (ContactModel m in INSTANCE.ActiveReports)
+                // The shown list is searched first, then the chats hidden by the filter and those
+                // parked in the other view, so a closed chat cannot come back from either.
+                foreach (ContactModel m in INSTANCE.ActiveReports.Concat(INSTANCE.HiddenReports).Concat(INSTANCE.TicketContacts).Concat(INSTANCE.ReportContacts))
                 {
                     if (!m.UniqueId.ToLower().Equals(uniqueIdentifier.ToLower()))
                         continue;
@@ -714,6 +719,8 @@ namespace CallAdmin.MVVM.ViewModel.Report
                 if (activeModel != null)
                 {
                     INSTANCE.ActiveReports.Remove(activeModel);
+                    // The filter can hide one contact several times.
+                    while (INSTANCE.HiddenReports.Remove(activeModel)) { }
                     INSTANCE.TicketContacts.Remove(activeModel);
                     INSTANCE.ReportContacts.Remove(activeModel);
 

@@ -8,6 +8,7 @@ using CallAdmin.MVVM.Model.Server;
 using Microsoft.Toolkit.Uwp.Notifications;
 using System;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Timers;
 using System.Windows;
 
@@ -31,7 +32,8 @@ namespace CallAdmin.MVVM.ViewModel.Server
                 Timer timer = new Timer(10000d);
                 timer.Elapsed += new ElapsedEventHandler((poj, args) =>
                 {
-                    foreach (ServerModel serverModel in Servers)
+                    // The dispatcher changes Servers, so the pool thread walks a copy taken there.
+                    foreach (ServerModel serverModel in Application.Current.Dispatcher.Invoke(() => Servers.ToArray()))
                     {
                         // Only timer checks pass notify, so servers loaded or added at startup
                         // never raise a toast.
@@ -102,10 +104,11 @@ namespace CallAdmin.MVVM.ViewModel.Server
             Application.Current.Dispatcher.Invoke(() =>
             {
                 // Removing the item and inserting it at the same index makes the collection raise
-                // change events, so the view redraws the item without changing the list order.
+                // change events, so the view redraws the item without changing the list order. A
+                // server removed in the meantime is not put back.
                 int index = Servers.IndexOf(model);
-                Servers.Remove(model);
-                Servers.Insert(index, model);
+                if (Servers.Remove(model))
+                    Servers.Insert(index, model);
             });
         }
 
