@@ -329,7 +329,7 @@ namespace CallAdmin
                                 ExitBtn.Visibility = Visibility.Visible;
                             });
                         }
-                        catch (TaskCanceledException cancel)
+                        catch (TaskCanceledException)
                         {
                             // Funny, just ignore it
                         }
@@ -359,7 +359,7 @@ namespace CallAdmin
                                     ExitBtn.Visibility = Visibility.Hidden;
                                 });
                             }
-                            catch (TaskCanceledException cancel)
+                            catch (TaskCanceledException)
                             {
                                 // Funny, just ignore it
                             }
@@ -389,7 +389,7 @@ namespace CallAdmin
                                     ExitBtn.Visibility = Visibility.Visible;
                                 });
                             }
-                            catch (TaskCanceledException cancel)
+                            catch (TaskCanceledException)
                             {
                                 // Funny, just ignore it
                             }
@@ -418,7 +418,7 @@ namespace CallAdmin
                                 ExitBtn.Visibility = Visibility.Visible;
                             });
                         }
-                        catch (TaskCanceledException cancel)
+                        catch (TaskCanceledException)
                         {
                             // Funny, just ignore it
                         }
@@ -448,7 +448,7 @@ namespace CallAdmin
                                 ExitBtn.Visibility = Visibility.Hidden;
                             });
                         }
-                        catch (TaskCanceledException cancel)
+                        catch (TaskCanceledException)
                         {
                             // Funny, just ignore it
                         }

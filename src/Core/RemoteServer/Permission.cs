@@ -30,9 +30,8 @@ public class Permission
 	/// </summary>
 	public static ObservableCollection<string> GetKnownPermissions()
 	{
-		JsonElement.ObjectEnumerator objectEnumerator = Permissions.RootElement.EnumerateObject();
 		ObservableCollection<string> observableCollection = new ObservableCollection<string>();
-		foreach (JsonProperty item in objectEnumerator)
+		foreach (JsonProperty item in Permissions.RootElement.EnumerateObject())
 		{
 			observableCollection.Add(item.Name);
 		}
@@ -52,10 +51,8 @@ public class Permission
 	/// </summary>
 	public static string? GetLabel(string id)
 	{
-		using JsonElement.ObjectEnumerator objectEnumerator = Permissions.RootElement.EnumerateObject().GetEnumerator();
-		while (objectEnumerator.MoveNext())
+		foreach (JsonProperty current in Permissions.RootElement.EnumerateObject())
 		{
-			JsonProperty current = objectEnumerator.Current;
 			if (current.Value.GetString().Equals(id))
 			{
 				return current.Name;

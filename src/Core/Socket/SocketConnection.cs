@@ -80,7 +80,7 @@ internal class SocketConnection
 		Open(socket).ContinueWith(delegate
 		{
 			tryingConnection = false;
-			onConnect?.Invoke((!socket.Connected) ? ((SocketIO)null) : socket);
+			onConnect?.Invoke(socket.Connected ? socket : null);
 		});
 	}
 

@@ -64,7 +64,7 @@ namespace CallAdmin.MVVM.ViewModel
             }
             else
             {
-                CurrentView = ServerViewModel;;
+                CurrentView = ServerViewModel;
             }
 
             HomeViewCommand = new RelayCommand(o =>

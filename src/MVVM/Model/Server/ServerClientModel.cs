@@ -29,8 +29,7 @@ public class ServerClientModel
 	/// </summary>
 	public bool HasClientPermission(string permission)
 	{
-		string[] permissions = Permissions;
-		foreach (string text in permissions)
+		foreach (string text in Permissions)
 		{
 			if (text.Equals(permission))
 			{

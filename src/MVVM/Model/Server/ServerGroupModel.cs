@@ -16,8 +16,7 @@ public class ServerGroupModel
 	/// </summary>
 	public bool HasPermission(string permission)
 	{
-		string[] permissions = Permissions;
-		foreach (string text in permissions)
+		foreach (string text in Permissions)
 		{
 			if (text.Equals(permission))
 			{

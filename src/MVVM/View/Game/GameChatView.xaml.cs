@@ -30,9 +30,6 @@ namespace CallAdmin.MVVM.View.Game
             int index = 0;
             if (INSTANCE != null) index = INSTANCE.ServerModelList.SelectedIndex;
             INSTANCE = this;
-            // Captured so the timer handler compares against this exact instance, not against
-            // whatever INSTANCE points at when a tick fires.
-            var thisClass = this;
 
             InitializeComponent();
 
@@ -54,7 +51,7 @@ namespace CallAdmin.MVVM.View.Game
             // the tick stops this timer so an abandoned view no longer walks its visual tree.
             timer.Elapsed += (a, b) =>
             {
-                if (INSTANCE != thisClass)
+                if (INSTANCE != this)
                 {
                     timer.Stop();
                     return;
@@ -133,14 +130,13 @@ namespace CallAdmin.MVVM.View.Game
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
             {
                 var child = VisualTreeHelper.GetChild(depObj, i);
-                if (child is Label mCl)
+                if (child is Label label)
                 {
-                    var ob = new WrappedLabel(i, (Label)child);
-                    toReturn.Add(ob);
+                    toReturn.Add(new WrappedLabel(i, label));
                 }
                 else
                 {
-                    var result = FindSubs((DependencyObject)child);
+                    var result = FindSubs(child);
                     if (result.Length > 0)
                     {
                         foreach (var line in result)
@@ -188,7 +184,7 @@ namespace CallAdmin.MVVM.View.Game
                             }
                         }
                     });
-                }catch (TaskCanceledException ex)
+                }catch (TaskCanceledException)
                 {
                     // Ignore
                 }

@@ -10,7 +10,6 @@ using CallAdmin.Core.Socket;
 using CallAdmin.MVVM.Model.Server;
 using SocketIOClient;
 using System.Linq;
-using System.Text.Json;
 
 namespace CallAdmin.MVVM.View.Manager
 {
@@ -186,8 +185,6 @@ namespace CallAdmin.MVVM.View.Manager
                         }
                         else
                         {
-                            JsonElement extension = response.GetValue<JsonElement>(0);
-
                             MessageBox.Show("The server rejected the change of " + model.Name);
                         }
 

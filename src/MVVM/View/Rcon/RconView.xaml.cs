@@ -25,9 +25,6 @@ namespace CallAdmin.MVVM.View.Rcon
         public RconView()
         {
             INSTANCE = this;
-            // Captured so the timer handler checks this exact instance rather than whatever
-            // INSTANCE holds when a tick fires.
-            var thisClass = this;
             
             InitializeComponent();
             
@@ -46,7 +43,7 @@ namespace CallAdmin.MVVM.View.Rcon
             // own timer on its next tick.
             timer.Elapsed += (a, b) =>
             {
-                if (INSTANCE != thisClass)
+                if (INSTANCE != this)
                 {
                     timer.Stop();
                     return;
@@ -124,14 +121,13 @@ namespace CallAdmin.MVVM.View.Rcon
             for (int i = 0; i < VisualTreeHelper.GetChildrenCount(depObj); i++)
             {
                 var child = VisualTreeHelper.GetChild(depObj, i);
-                if (child is Label mCl)
+                if (child is Label label)
                 {
-                    var ob = new WrappedLabel(i, (Label)child);
-                    toReturn.Add(ob);
+                    toReturn.Add(new WrappedLabel(i, label));
                 }
                 else
                 {
-                    var result = FindSubs((DependencyObject)child);
+                    var result = FindSubs(child);
                     if (result.Length > 0)
                     {
                         foreach (var line in result)
@@ -175,7 +171,7 @@ namespace CallAdmin.MVVM.View.Rcon
                             }
                         }
                     });
-                }catch (TaskCanceledException ex)
+                }catch (TaskCanceledException)
                 {
                     // Ignore
                 }

@@ -73,7 +73,7 @@ internal class AdminViewModel : ObservableObject
 	/// </summary>
 	public static void HandleConsole(string output)
 	{
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			INSTANCE.Messages.Add(new MessageModel
 			{
@@ -98,7 +98,7 @@ internal class AdminViewModel : ObservableObject
 	/// </summary>
 	public static void HandleConnection(bool admin)
 	{
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			if (INSTANCE != null)
 			{
@@ -133,7 +133,7 @@ internal class AdminViewModel : ObservableObject
 
 	public static void HandleDisconnection()
 	{
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			if (INSTANCE != null)
 			{

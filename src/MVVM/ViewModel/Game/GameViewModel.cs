@@ -116,7 +116,7 @@ internal class GameViewModel : ObservableObject
 	/// </summary>
 	public static void HandleChat(int serverId, long when, long offset, string server, string sender, string output, bool reset = false)
 	{
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			if (INSTANCE != null)
 			{
@@ -184,7 +184,7 @@ internal class GameViewModel : ObservableObject
 	/// </summary>
 	public static void HandleDisconnection(int server = -1)
 	{
-		Application.Current.Dispatcher.Invoke((Action)delegate
+		Application.Current.Dispatcher.Invoke(delegate
 		{
 			if (INSTANCE != null)
 			{
