@@ -72,7 +72,7 @@ namespace CallAdmin
             // even if the process ends without closing it.
             writer.AutoFlush = true;
             
-            int imagesDetonations = 100;
+            int roll = 100;
             
             string[] cmdLine = Environment.GetCommandLineArgs();
             if (!cmdLine.Contains("-debug"))
@@ -92,9 +92,9 @@ namespace CallAdmin
                         Random randomGenerator = new Random();
                         // Next(0, 100) returns 0 to 99, so a roll of 99 means 1 chance in 100.
                         // "-monika" forces it, but only when a matching folder exists, and
-                        // "-debug" skips the whole check. The roll is kept in imagesDetonations
-                        // for the log line below, which stays 100 when no roll happens.
-                        IsMonika = (imagesDetonations = randomGenerator.Next(0, 100)) >= 99 || cmdLine.Contains("-monika");
+                        // "-debug" skips the whole check. The roll is kept
+                        // for the log line below; roll stays 100 when none happens.
+                        IsMonika = (roll = randomGenerator.Next(0, 100)) >= 99 || cmdLine.Contains("-monika");
                         if (IsMonika)
                         {
                             // This runs before InitializeComponent, so these dialogs block before
@@ -180,13 +180,13 @@ namespace CallAdmin
                 else
                 {
                     Console.WriteLine("CallAdmin detected illegal access to one of its resources. Resources affected: MonKA (monitor kernel access)");
-                    Console.WriteLine("Amount of data saved against the illegal access: " + imagesDetonations);
+                    Console.WriteLine("Amount of data saved against the illegal access: " + roll);
                 }
             }
             
             // This is a class handler for PreviewMouseMove on every MainWindow, so it sees moves
             // over all child elements before they handle them.
-            EventManager.RegisterClassHandler(typeof(MainWindow), Mouse.PreviewMouseMoveEvent, new RoutedEventHandler(OnButtonClick));
+            EventManager.RegisterClassHandler(typeof(MainWindow), Mouse.PreviewMouseMoveEvent, new RoutedEventHandler(OnPreviewMouseMove));
 
             var ver = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion;
             ApplicationName.Text = "CallAdmin\nv" + ver;
@@ -198,7 +198,7 @@ namespace CallAdmin
          * @param sender the event sender
          * @param args the event arguments
          */
-        private static void OnButtonClick(object sender, RoutedEventArgs args)
+        private static void OnPreviewMouseMove(object sender, RoutedEventArgs args)
         {
             DependencyObject parent = (DependencyObject) args.OriginalSource;
             while (parent != null && !(parent is Button))
@@ -272,15 +272,15 @@ namespace CallAdmin
                 string resourceName = "CallAdmin.Images.monika.png";
                 using System.IO.Stream imageStreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
 
-                BitmapImage bi3 = new BitmapImage();
-                bi3.BeginInit();
-                bi3.StreamSource = imageStreamSource;
+                BitmapImage bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.StreamSource = imageStreamSource;
                 // OnLoad reads the whole stream during EndInit, so the bitmap does not depend on
                 // the resource stream afterwards.
-                bi3.CacheOption = BitmapCacheOption.OnLoad;
-                bi3.EndInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.EndInit();
 
-                ImageBrush sayonBrush = new ImageBrush(bi3);
+                ImageBrush sayonBrush = new ImageBrush(bitmap);
                 
                 // The original brushes are captured before any frame runs, so the alternating
                 // frames can put them back.
@@ -313,11 +313,11 @@ namespace CallAdmin
                             {
                                 ApplicationName.Text = "Just" + GenerateString() + "Monika";
 
-                                Random item = new Random();
+                                Random random = new Random();
                                 // Next(255) returns 0 to 254, so a channel never reaches 255.
-                                byte r = Convert.ToByte(item.Next(255));
-                                byte g = Convert.ToByte(item.Next(255));
-                                byte b = Convert.ToByte(item.Next(255));
+                                byte r = Convert.ToByte(random.Next(255));
+                                byte g = Convert.ToByte(random.Next(255));
+                                byte b = Convert.ToByte(random.Next(255));
 
                                 Color color = Color.FromRgb(r, g, b);
                                 ApplicationName.Foreground = new SolidColorBrush(color);
@@ -345,10 +345,10 @@ namespace CallAdmin
                                 {
                                     ApplicationName.Text = GenerateString() + "\nCallAdmin";
 
-                                    Random item = new Random();
-                                    byte r = Convert.ToByte(item.Next(255));
-                                    byte g = Convert.ToByte(item.Next(255));
-                                    byte b = Convert.ToByte(item.Next(255));
+                                    Random random = new Random();
+                                    byte r = Convert.ToByte(random.Next(255));
+                                    byte g = Convert.ToByte(random.Next(255));
+                                    byte b = Convert.ToByte(random.Next(255));
 
                                     Color color = Color.FromRgb(r, g, b);
                                     ApplicationName.Foreground = new SolidColorBrush(color);
@@ -374,10 +374,10 @@ namespace CallAdmin
                                 {
                                     ApplicationName.Text = "Monika\n" + GenerateString();
 
-                                    Random item = new Random();
-                                    byte r = Convert.ToByte(item.Next(255));
-                                    byte g = Convert.ToByte(item.Next(255));
-                                    byte b = Convert.ToByte(item.Next(255));
+                                    Random random = new Random();
+                                    byte r = Convert.ToByte(random.Next(255));
+                                    byte g = Convert.ToByte(random.Next(255));
+                                    byte b = Convert.ToByte(random.Next(255));
 
                                     Color color = Color.FromRgb(r, g, b);
                                     ApplicationName.Foreground = new SolidColorBrush(color);
@@ -403,10 +403,10 @@ namespace CallAdmin
                             {
                                 ApplicationName.Text = "Just\n" + GenerateString();
 
-                                Random item = new Random();
-                                byte r = Convert.ToByte(item.Next(255));
-                                byte g = Convert.ToByte(item.Next(255));
-                                byte b = Convert.ToByte(item.Next(255));
+                                Random random = new Random();
+                                byte r = Convert.ToByte(random.Next(255));
+                                byte g = Convert.ToByte(random.Next(255));
+                                byte b = Convert.ToByte(random.Next(255));
 
                                 Color color = Color.FromRgb(r, g, b);
                                 ApplicationName.Foreground = new SolidColorBrush(color);
@@ -433,10 +433,10 @@ namespace CallAdmin
                                 ApplicationName.Text = GenerateString() + "\nMonika";
 
 
-                                Random item = new Random();
-                                byte r = Convert.ToByte(item.Next(255));
-                                byte g = Convert.ToByte(item.Next(255));
-                                byte b = Convert.ToByte(item.Next(255));
+                                Random random = new Random();
+                                byte r = Convert.ToByte(random.Next(255));
+                                byte g = Convert.ToByte(random.Next(255));
+                                byte b = Convert.ToByte(random.Next(255));
 
                                 Color color = Color.FromRgb(r, g, b);
                                 ApplicationName.Foreground = new SolidColorBrush(color);
@@ -589,13 +589,13 @@ namespace CallAdmin
 
                     System.IO.Stream imageStreamSource = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName);
 
-                    BitmapImage bi3 = new BitmapImage();
-                    bi3.BeginInit();
-                    bi3.StreamSource = imageStreamSource;
-                    bi3.CacheOption = BitmapCacheOption.OnLoad;
-                    bi3.EndInit();
+                    BitmapImage bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.StreamSource = imageStreamSource;
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.EndInit();
 
-                    ImageBrush sayonBrush = new ImageBrush(bi3);
+                    ImageBrush sayonBrush = new ImageBrush(bitmap);
                 
                     Brush originalBackground = INSTANCE.BorderMainUI.Background;
                     Brush originalDraggable = INSTANCE.DragBorder.Background;

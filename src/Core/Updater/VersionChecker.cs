@@ -20,7 +20,7 @@ internal class VersionChecker
 		using WebResponse webResponse = WebRequest.Create(CheckServer).GetResponse();
 		using Stream stream = webResponse.GetResponseStream();
 		using StreamReader streamReader = new StreamReader(stream);
-		dynamic val = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
-		return Version >= ((Newtonsoft.Json.Linq.JValue)val.version).ToObject<int>();
+		dynamic versionInfo = JsonConvert.DeserializeObject(streamReader.ReadToEnd());
+		return Version >= ((Newtonsoft.Json.Linq.JValue)versionInfo.version).ToObject<int>();
 	}
 }

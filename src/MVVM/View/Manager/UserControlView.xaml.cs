@@ -266,16 +266,16 @@ namespace CallAdmin.MVVM.View.Manager
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                bool true_in = true;
+                bool isNew = true;
                 foreach (var c in Clients)
                 {
                     if (c.Id == client.Id)
                     {
-                        true_in = false;
+                        isNew = false;
                         break;
                     }
                 }
-                if (true_in)
+                if (isNew)
                 {
                     Clients.Add(client);
                     var clientItem = new ComboBoxItem()
@@ -300,13 +300,13 @@ namespace CallAdmin.MVVM.View.Manager
             var selected = ServerClients.SelectedItem as ComboBoxItem;
             if (selected != null)
             {
-                ServerClientModel selected1 = null;
+                ServerClientModel selectedClient = null;
                 foreach (var s in Clients)
                 {
                     var text = s.Name + "@" + s.UUID;
                     if (selected.Content != null && selected.Content.Equals(text))
                     {
-                        selected1 = s;
+                        selectedClient = s;
                         break;
                     }
                 }
@@ -315,9 +315,9 @@ namespace CallAdmin.MVVM.View.Manager
 
                 // Ticking in code when a user is selected raises this too, so an id already
                 // present is not added again.
-                if (selected1 != null && Array.IndexOf(selected1.Permissions, cb.Name) < 0)
+                if (selectedClient != null && Array.IndexOf(selectedClient.Permissions, cb.Name) < 0)
                 {
-                    string[] permissions = selected1.Permissions;
+                    string[] permissions = selectedClient.Permissions;
                     // Arrays cannot grow, so a copy one slot longer is built and the new id goes
                     // in the last slot.
                     string[] new_permissions = new string[permissions.Length + 1];
@@ -330,8 +330,8 @@ namespace CallAdmin.MVVM.View.Manager
 
                     new_permissions[new_permissions.Length - 1] = cb.Name;
 
-                    selected1.Permissions = new_permissions;
-                    Console.WriteLine(selected1.ToJson(true));
+                    selectedClient.Permissions = new_permissions;
+                    Console.WriteLine(selectedClient.ToJson(true));
                 }
             }
         }
@@ -344,13 +344,13 @@ namespace CallAdmin.MVVM.View.Manager
             ComboBoxItem selected = ServerClients.SelectedItem as ComboBoxItem;
             if (selected != null)
             {
-                ServerClientModel selected1 = null;
+                ServerClientModel selectedClient = null;
                 foreach (ServerClientModel s in Clients)
                 {
                     var text = s.Name + "@" + s.UUID;
                     if (selected.Content != null && selected.Content.Equals(text))
                     {
-                        selected1 = s;
+                        selectedClient = s;
                         break;
                     }
                 }
@@ -359,9 +359,9 @@ namespace CallAdmin.MVVM.View.Manager
 
                 // The IndexOf guard means the array is shrunk only when the id is actually
                 // present.
-                if (selected1 != null && Array.IndexOf(selected1.Permissions, cb.Name) >= 0)
+                if (selectedClient != null && Array.IndexOf(selectedClient.Permissions, cb.Name) >= 0)
                 {
-                    string[] permissions = selected1.Permissions;
+                    string[] permissions = selectedClient.Permissions;
                     string[] new_permissions = new string[permissions.Length - 1];
 
                     var count = 0;
@@ -373,8 +373,8 @@ namespace CallAdmin.MVVM.View.Manager
                         }
                     }
 
-                    selected1.Permissions = new_permissions;
-                    Console.WriteLine(selected1.ToJson(true));
+                    selectedClient.Permissions = new_permissions;
+                    Console.WriteLine(selectedClient.ToJson(true));
                 }
             }
         }

@@ -510,11 +510,11 @@ namespace CallAdmin.MVVM.View.Server {
 											JsonElement groups = groupsResponse.GetValue<JsonElement>(0);
 											JsonElement.ArrayEnumerator groupsEnumerator = groups.GetProperty("data").EnumerateArray();
 											while (groupsEnumerator.MoveNext()) {
-												JsonElement groupd = groupsEnumerator.Current;
+												JsonElement groupElement = groupsEnumerator.Current;
 
-												int id = groupd.GetProperty("id").GetInt32();
-												string name = groupd.GetProperty("name").GetString();
-												JsonElement groupPermissions = groupd.GetProperty("permissions");
+												int id = groupElement.GetProperty("id").GetInt32();
+												string name = groupElement.GetProperty("name").GetString();
+												JsonElement groupPermissions = groupElement.GetProperty("permissions");
 												string[] groupPermissionsArray = new string[groupPermissions.GetArrayLength()];
 												JsonElement.ArrayEnumerator groupPermissionsEnumerator = groupPermissions.EnumerateArray();
 												int ii = 0;
@@ -589,10 +589,10 @@ namespace CallAdmin.MVVM.View.Server {
 				modifyButton.Click += (s, args) => {
 					// This is read before the new window is built. The window is shown only when
 					// no instance existed beforehand.
-					bool hasInstance = !AddServerWindow.HasInstance();
+					bool noOpenWindow = !AddServerWindow.HasInstance();
 					AddServerWindow modify = new AddServerWindow(server);
 
-					if (hasInstance) {
+					if (noOpenWindow) {
 						modify.Show();
 					}
 				};
@@ -680,13 +680,13 @@ namespace CallAdmin.MVVM.View.Server {
 
 				// This is read before the new window is built. The window is shown only when no
 				// instance existed beforehand.
-				bool hasInstance = !AddServerWindow.HasInstance();
+				bool noOpenWindow = !AddServerWindow.HasInstance();
 				window = new AddServerWindow();
 				window.Closing += (wSender, args) => {
 					ServerAddButton.Content = "+";
 					ServerAddButton.Foreground = new SolidColorBrush(Colors.LightGreen);
 				};
-				if (hasInstance) {
+				if (noOpenWindow) {
 					window.Show();
 				}
 			} else {

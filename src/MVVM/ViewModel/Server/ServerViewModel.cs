@@ -30,7 +30,7 @@ namespace CallAdmin.MVVM.ViewModel.Server
             {
                 // The interval is in milliseconds, so this runs every 10 seconds.
                 Timer timer = new Timer(10000d);
-                timer.Elapsed += new ElapsedEventHandler((poj, args) =>
+                timer.Elapsed += new ElapsedEventHandler((source, args) =>
                 {
                     // The dispatcher changes Servers, so the pool thread walks a copy taken there.
                     foreach (ServerModel serverModel in Application.Current.Dispatcher.Invoke(() => Servers.ToArray()))
