@@ -579,11 +579,9 @@ namespace CallAdmin.MVVM.View.Server {
 					MessageBoxResult result = MessageBox.Show("Do you really want to remove " + server.Server.DisplayName + " server?", "Confirmation required", MessageBoxButton.YesNo, MessageBoxImage.Question);
 
 					if (result == MessageBoxResult.Yes) {
-						if (result == MessageBoxResult.Yes) {
-							Application.Current.Dispatcher.Invoke(() => {
-								ServerViewModel.Remove(server);
-							});
-						}
+						Application.Current.Dispatcher.Invoke(() => {
+							ServerViewModel.Remove(server);
+						});
 					}
 				};
 				modifyButton.Click += (s, args) => {

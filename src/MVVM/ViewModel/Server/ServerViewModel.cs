@@ -30,7 +30,7 @@ namespace CallAdmin.MVVM.ViewModel.Server
             {
                 // The interval is in milliseconds, so this runs every 10 seconds.
                 Timer timer = new Timer(10000d);
-                timer.Elapsed += new ElapsedEventHandler((source, args) =>
+                timer.Elapsed += (source, args) =>
                 {
                     // The dispatcher changes Servers, so the pool thread walks a copy taken there.
                     foreach (ServerModel serverModel in Application.Current.Dispatcher.Invoke(() => Servers.ToArray()))
@@ -39,7 +39,7 @@ namespace CallAdmin.MVVM.ViewModel.Server
                         // never raise a toast.
                         CheckServer(serverModel, true);
                     }
-                });
+                };
                 timer.Start();
 
                 INSTANCE = this;
@@ -55,9 +55,9 @@ namespace CallAdmin.MVVM.ViewModel.Server
 
             // Every constructor subscribes again, so the Contains check by Id below keeps a server
             // from appearing twice in the list.
-            SQLiteHelper.OnAvailable += new EventHandler<SQLiteHelper>((parent, helper) =>
+            SQLiteHelper.OnAvailable += (parent, helper) =>
             {
-                helper.OnServerAdd += new EventHandler<CallAdmin.Core.Data.Model.Server>((sender, args) =>
+                helper.OnServerAdd += (sender, args) =>
                 {
                     Application.Current.Dispatcher.Invoke(() =>
                     {
@@ -68,12 +68,11 @@ namespace CallAdmin.MVVM.ViewModel.Server
                             CheckServer(model);
                         }
                     });
-                });
+                };
 
                 helper.GetServers().ContinueWith((serverTask) =>
                 {
-                    CallAdmin.Core.Data.Model.Server[] serverArr = serverTask.Result;
-                    foreach (CallAdmin.Core.Data.Model.Server server in serverArr)
+                    foreach (CallAdmin.Core.Data.Model.Server server in serverTask.Result)
                     {
                         // The continuation runs off the UI thread, and the bound collection must
                         // be changed on the dispatcher.
@@ -88,7 +87,7 @@ namespace CallAdmin.MVVM.ViewModel.Server
                         });
                     }
                 });
-            });
+            };
         }
 
         /// <summary>
