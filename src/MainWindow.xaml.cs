@@ -92,8 +92,8 @@ namespace CallAdmin
                         Random randomGenerator = new Random();
                         // Next(0, 100) returns 0 to 99, so a roll of 99 means 1 chance in 100.
                         // "-monika" forces it, but only when a matching folder exists, and
-                        // "-debug" skips the whole check. The roll is kept
-                        // for the log line below; roll stays 100 when none happens.
+                        // "-debug" skips the whole check. The roll is kept for the log line
+                        // below, and stays 100 when no roll happens.
                         IsMonika = (roll = randomGenerator.Next(0, 100)) >= 99 || cmdLine.Contains("-monika");
                         if (IsMonika)
                         {
@@ -253,14 +253,7 @@ namespace CallAdmin
             SQLiteHelper.OnAvailable += (e1, s) =>
             {
                 Console.WriteLine("Stablished SQLite connection successfully");
-
-                DateTime today = DateTime.Now;
-                string date = Path.Combine("database", today.ToString("yyyy"), today.ToString("MMMM"));
-                string saveCopy = Path.Combine(date, today.ToString("dd") + today.ToString("HH") + today.ToString("mm") + today.ToString("ss") + ".db");
-
-                Directory.CreateDirectory(date);
-                File.Copy("database.db", saveCopy);
-                Console.WriteLine("Created database restore point at " + saveCopy);
+                BackupDatabase();
             };
 
             SQLiteHelper helper = new SQLiteHelper();
